@@ -56,9 +56,9 @@ namespace QuaneRen.Globals.Remoting.Sink
 				if (service.ProviderID == serviceID)
 				{
 					ServiceTypeAttribute serviceTypeAttribute = (ServiceTypeAttribute)Attribute.GetCustomAttribute(service.GetType(), typeof(ServiceTypeAttribute), false);
-					if (!needServerChannelService || serviceTypeAttribute != null && serviceTypeAttribute.ServiceType != ServiceType.ServerChannelService)
+					if (!needServerChannelService || serviceTypeAttribute != null && serviceTypeAttribute.ServiceType == ServiceType.ServerChannelService)
 					{
-						if (needServerChannelService || serviceTypeAttribute != null && serviceTypeAttribute.ServiceType != ServiceType.ClientChannelService)
+						if (needServerChannelService || serviceTypeAttribute != null && serviceTypeAttribute.ServiceType == ServiceType.ClientChannelService)
 						{
 							if (services.Count == 1) { throw new TypeLoadException(string.Format(CultureStrings.FoundSeveralServicesByID, serviceID)); }
 							services.Add(service);

@@ -2,7 +2,6 @@ using QuaneRen.Globals.Service.CompressProvider;
 using System;
 using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting.Messaging;
-using QuaneRen.Globals.Remoting.Channel;
 using System.Runtime.Remoting;
 
 namespace QuaneRen.Globals.Remoting.Sink.CompressSink

@@ -1,0 +1,11 @@
+using System.IO;
+
+
+namespace QuaneRen.Globals.Service.CompressProvider
+{
+	public interface ICompressServerProvider : IServiceProviderBase
+	{
+		Stream Compress(Stream stream);
+		Stream Decompress(Stream stream);
+	}
+}
