@@ -30,7 +30,7 @@ namespace QuaneRen.Globals.Remoting.Sink.Tests
 			serverChain.Next = new BinaryServerFormatterSinkProvider();
 
 			string text = new string('z', 5000);
-			Assert.Equal(text, Loopback.Echo(clientChain, serverChain, text));
+			Assert.Equal("echo: " + text, Loopback.Echo(clientChain, serverChain, text));
 		}
 
 		[Fact]

@@ -8,6 +8,7 @@ using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting.Channels.Tcp;
 using System.Runtime.Remoting.Messaging;
 
+using QuaneRen.Globals.Remoting.Sink.Example;
 using Xunit;
 
 // Each test registers its own channel, and a call goes through the first registered channel that
@@ -16,16 +17,11 @@ using Xunit;
 
 namespace QuaneRen.Globals.Remoting.Sink.Tests
 {
-	public class EchoService : MarshalByRefObject
-	{
-		public string Echo(string text) { return text; }
-	}
-
 	internal static class Loopback
 	{
 		/// <summary>
-		/// Registers one TcpChannel on 127.0.0.1 with the given chains, publishes an EchoService on
-		/// it and calls that through a proxy.
+		/// Registers one TcpChannel on 127.0.0.1 with the given chains, publishes the example's
+		/// EchoService on it and calls that through a proxy.
 		/// </summary>
 		public static string Echo(IClientChannelSinkProvider clientChain, IServerChannelSinkProvider serverChain, string text)
 		{
