@@ -58,10 +58,11 @@ namespace QuaneRen.Globals.Remoting.Sink.Example
 		{
 			using (Aes aes = Aes.Create())
 			{
-				byte[] wrapped = aes.CreateEncryptor(this.sharedKey, aes.IV).TransformFinalBlock(key, 0, key.Length);
-				byte[] result = new byte[aes.IV.Length + wrapped.Length];
-				aes.IV.CopyTo(result, 0);
-				wrapped.CopyTo(result, aes.IV.Length);
+				byte[] vector = aes.IV;
+				byte[] wrapped = aes.CreateEncryptor(this.sharedKey, vector).TransformFinalBlock(key, 0, key.Length);
+				byte[] result = new byte[vector.Length + wrapped.Length];
+				vector.CopyTo(result, 0);
+				wrapped.CopyTo(result, vector.Length);
 				return Convert.ToBase64String(result);
 			}
 		}
