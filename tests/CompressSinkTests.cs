@@ -3,6 +3,7 @@ using System.Collections;
 using System.IO;
 using System.Runtime.Remoting;
 using System.Runtime.Remoting.Channels;
+using System.Runtime.Remoting.Messaging;
 
 using QuaneRen.Globals.Remoting.Sink.CompressSink;
 using QuaneRen.Globals.Service;
@@ -66,6 +67,19 @@ namespace QuaneRen.Globals.Remoting.Sink.Tests
 
 			Assert.Throws<RemotingException>(() => new CompressClientSink(next, DeflateCompressProvider.ID)
 				.ProcessMessage(null, new TransportHeaders(), new MemoryStream(new byte[10]), out responseHeaders, out responseStream));
+		}
+
+		[Fact]
+		public void ServerLeavesOneWayCallWithoutReply()
+		{
+			TransportHeaders requestHeaders = new TransportHeaders();
+			requestHeaders[Consts.TransportHeaderProperties.CompressProviderID] = DeflateCompressProvider.ID;
+			IMessage responseMsg;
+			ITransportHeaders responseHeaders;
+			Stream responseStream;
+
+			Assert.Equal(ServerProcessing.OneWay, new CompressServerSink(new OneWayServerSink())
+				.ProcessMessage(new ServerChannelSinkStack(), null, requestHeaders, new MemoryStream(), out responseMsg, out responseHeaders, out responseStream));
 		}
 
 		[Fact]

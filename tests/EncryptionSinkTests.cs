@@ -70,6 +70,24 @@ namespace QuaneRen.Globals.Remoting.Sink.Tests
 		}
 
 		[Fact]
+		public void ServerLeavesOneWayCallWithoutReply()
+		{
+			string sessionKey;
+			byte[] initializationVector;
+			TransportHeaders requestHeaders = new TransportHeaders();
+			Stream requestStream = provider.Encrypt(new MemoryStream(new byte[100]), out sessionKey, out initializationVector);
+			requestHeaders[Consts.TransportHeaderProperties.EncryptionProviderID] = AesEncryptionProvider.ID;
+			requestHeaders[Consts.TransportHeaderProperties.SessionKey] = sessionKey;
+			requestHeaders[Consts.TransportHeaderProperties.InitializationVector] = Convert.ToBase64String(initializationVector);
+			IMessage responseMsg;
+			ITransportHeaders responseHeaders;
+			Stream responseStream;
+
+			Assert.Equal(ServerProcessing.OneWay, new EncryptionServerSink(new OneWayServerSink(), provider)
+				.ProcessMessage(new ServerChannelSinkStack(), null, requestHeaders, requestStream, out responseMsg, out responseHeaders, out responseStream));
+		}
+
+		[Fact]
 		public void SinkProvidersNeedAProviderOfTheirType()
 		{
 			Assert.Throws<RemotingException>(() => new EncryptionClientSinkProvider(new Hashtable()));

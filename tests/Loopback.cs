@@ -81,4 +81,28 @@ namespace QuaneRen.Globals.Remoting.Sink.Tests
 
 		public IDictionary Properties { get { return null; } }
 	}
+
+	/// <summary>
+	/// Stands after a server sink under test and answers as the dispatcher does for a one-way
+	/// call: no reply message, headers or stream.
+	/// </summary>
+	internal class OneWayServerSink : IServerChannelSink
+	{
+		public ServerProcessing ProcessMessage(IServerChannelSinkStack sinkStack, IMessage requestMsg, ITransportHeaders requestHeaders, Stream requestStream,
+			out IMessage responseMsg, out ITransportHeaders responseHeaders, out Stream responseStream)
+		{
+			responseMsg = null;
+			responseHeaders = null;
+			responseStream = null;
+			return ServerProcessing.OneWay;
+		}
+
+		public void AsyncProcessResponse(IServerResponseChannelSinkStack sinkStack, object state, IMessage msg, ITransportHeaders headers, Stream stream) { throw new NotSupportedException(); }
+
+		public Stream GetResponseStream(IServerResponseChannelSinkStack sinkStack, object state, IMessage msg, ITransportHeaders headers) { return null; }
+
+		public IServerChannelSink NextChannelSink { get { return null; } }
+
+		public IDictionary Properties { get { return null; } }
+	}
 }

@@ -42,6 +42,9 @@ namespace QuaneRen.Globals.Remoting.Sink.CompressSink
 			ServerProcessing nextProcessing = this.nextSink.ProcessMessage(sinkStack, requestMsg, requestHeaders, requestStream, 
 				out responseMsg, out responseHeaders, out responseStream);
 
+			// A one-way call has no reply, and an asynchronous one is answered in AsyncProcessResponse.
+			if (nextProcessing != ServerProcessing.Complete) { return nextProcessing; }
+
 			if (requestHeaders[Consts.TransportHeaderProperties.CompressProviderID] != null)  // если нет header-а запрос пришел не сжатым и следует отсылать тоже не сжатым
 			{
 				responseStream = CompressData(responseStream, requestHeaders, responseHeaders);

@@ -48,6 +48,9 @@ namespace QuaneRen.Globals.Remoting.Sink.EncryptionSink
 			ServerProcessing nextProcessing = this.nextSink.ProcessMessage(sinkStack, requestMsg, requestHeaders, 
 				requestStream, out responseMsg, out responseHeaders, out responseStream);
 
+			// A one-way call has no reply, and an asynchronous one is answered in AsyncProcessResponse.
+			if (nextProcessing != ServerProcessing.Complete) { return nextProcessing; }
+
 			// Encrypt returns a new vector for each reply; the client reads it from the response
 			// headers.
 			responseStream = this.encryptionProvider.Encrypt(responseStream, sessionKey, out initializationVector);
