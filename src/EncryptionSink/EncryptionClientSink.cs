@@ -46,7 +46,7 @@ namespace QuaneRen.Globals.Remoting.Sink.EncryptionSink
 			// The response carries its own key and vector, which the server sets after encrypting
 			// the reply, so they are read again here rather than reused from the request.
 			sessionKey = (string)responseHeaders[Consts.TransportHeaderProperties.SessionKey];
-			initializationVector = Convert.FromBase64String((string)responseHeaders[Consts.TransportHeaderProperties.InitializationVector]);
+			initializationVector = responseHeaders[Consts.TransportHeaderProperties.InitializationVector] == null ? null : Convert.FromBase64String((string)responseHeaders[Consts.TransportHeaderProperties.InitializationVector]);
 			
 			// A different provider id, an empty key or a missing vector all stop the call before
 			// any decryption is tried.
@@ -82,7 +82,7 @@ namespace QuaneRen.Globals.Remoting.Sink.EncryptionSink
 		public void AsyncProcessResponse(IClientResponseChannelSinkStack sinkStack, object state, ITransportHeaders headers, Stream stream)
 		{
 			string sessionKey = (string)headers[Consts.TransportHeaderProperties.SessionKey];
-			byte[] initializationVector = Convert.FromBase64String((string)headers[Consts.TransportHeaderProperties.InitializationVector]);
+			byte[] initializationVector = headers[Consts.TransportHeaderProperties.InitializationVector] == null ? null : Convert.FromBase64String((string)headers[Consts.TransportHeaderProperties.InitializationVector]);
 
 			if (((string)headers[Consts.TransportHeaderProperties.EncryptionProviderID]) != this.encryptionProvider.ProviderID) { throw new RemotingException(CultureStrings.EncryptionProviderNameNotCorrect); }
 			if (string.IsNullOrEmpty(sessionKey)) { throw new RemotingException(CultureStrings.TransportHeaderSessionKeyNotFound); }

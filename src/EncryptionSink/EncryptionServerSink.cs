@@ -32,7 +32,7 @@ namespace QuaneRen.Globals.Remoting.Sink.EncryptionSink
 		{
 			string providerID = (string)requestHeaders[Consts.TransportHeaderProperties.EncryptionProviderID];
 			string sessionKey = (string)requestHeaders[Consts.TransportHeaderProperties.SessionKey];
-			byte[] initializationVector = Convert.FromBase64String((string)requestHeaders[Consts.TransportHeaderProperties.InitializationVector]);
+			byte[] initializationVector = requestHeaders[Consts.TransportHeaderProperties.InitializationVector] == null ? null : Convert.FromBase64String((string)requestHeaders[Consts.TransportHeaderProperties.InitializationVector]);
 			
 			// Only a request from a client using the same provider id is accepted.
 			if (providerID != this.encryptionProvider.ProviderID) { throw new RemotingException(CultureStrings.EncryptionProviderNameNotCorrect); }
