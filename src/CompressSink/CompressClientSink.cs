@@ -18,10 +18,10 @@ namespace QuaneRen.Globals.Remoting.Sink.CompressSink
 		private IClientChannelSink nextSink;
 		private string providerID;
 
-		public CompressClientSink(IClientChannelSink nextSink, string provicedID)
+		public CompressClientSink(IClientChannelSink nextSink, string providerID)
 		{
 			this.nextSink = nextSink;
-			this.providerID = provicedID;
+			this.providerID = providerID;
 		}
 		
 		
